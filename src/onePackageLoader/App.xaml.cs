@@ -63,6 +63,10 @@ namespace onePackageLoader
                     {
                         strMode = "launch";
                     }
+                    else if (e.Args[i] == "-window")
+                    {
+                        strMode = "window";
+                    }
                     else if (e.Args[i] == "-product")
                     {
                         // A trailing flag with no value is ignored and the default stays in force.
@@ -110,8 +114,8 @@ namespace onePackageLoader
             }
 
                 log("mode = " + strMode);
-            // Every mode except install shuts the app down itself; install keeps it alive until a
-            // status callback, completion or the timer ends it.
+            // Every mode except install and window shuts the app down itself; install keeps it alive
+            // until a status callback, completion or the timer ends it, and window until it is closed.
             switch (strMode)
             {
                 case "install":
@@ -128,6 +132,9 @@ namespace onePackageLoader
                     break;
                 case "launch":
                     appInstallFunction.LaunchTargetApp(ipn);
+                    break;
+                case "window":
+                    new MainWindow().Show();
                     break;
                 // No mode flag, or no arguments at all, exits at once with 0.
                 default:
