@@ -205,6 +205,9 @@ namespace LogsSpace
         }
 
 
+        // Timer and Store events log through one instance from different threads, so calls are
+        // serialized: two overlapping opens of the file would fail or overwrite each other.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void log(string msg)
         {
 

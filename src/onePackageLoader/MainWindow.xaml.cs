@@ -30,17 +30,14 @@ namespace onePackageLoader
         public MainWindow()
         {
             InitializeComponent();
-            // The Store install starts as soon as the window is built, before OnActivated has
-            // checked whether the app is already present.
-            downloadApp();
         }
 
         public const int WM_USER = 0x400;
 
         /// <summary>
-        /// Runs on each activation until the app is found missing. After that, bLoading stays true
-        /// and later activations skip the query. While the app is available, the query repeats on
-        /// every activation.
+        /// Runs on each activation until the app is found missing, which starts the install. After
+        /// that, bLoading stays true and later activations skip the query. While the app is
+        /// available, the query repeats on every activation.
         /// </summary>
         protected override async void OnActivated(EventArgs e)
         {
@@ -53,6 +50,7 @@ namespace onePackageLoader
                 {
                     //install
                     this.bLoading = true;
+                    downloadApp();
 
                     Status.Text = "We need to install :) " + retWinget.ToString();
                 }
@@ -71,9 +69,15 @@ namespace onePackageLoader
 
             var options = new Windows.System.LauncherOptions();
             options.TargetApplicationPackageFamilyName = TargetPackageFamilyName;
-            // The launch request is awaited so the process shuts down only after it returns.
-            await Launcher.LaunchUriAsync(this.uri, options);
-            Application.Current.Shutdown();
+            // The launch request is awaited so the process shuts down only after it succeeds.
+            if (await Launcher.LaunchUriAsync(this.uri, options))
+            {
+                Application.Current.Shutdown();
+            }
+            else
+            {
+                Status.Text = "Launch failed :(";
+            }
 
         }
 
