@@ -162,20 +162,20 @@ namespace onePackageLoader
             CancelDownloadtApp.IsEnabled = true;
             // Handlers are attached only after the await returns, so status changes raised earlier
             // are not seen. Each Start click attaches handlers to a new item.
-            item.StatusChanged += (TypedEventHandler<AppInstallItem, object>)((AppInstallItem app, object obj) =>
+            item.StatusChanged += (AppInstallItem app, object obj) =>
 
             {
 
                  StatusChangedUpdate(this.Status, app, obj);
 
-            });
+            };
 
-            item.Completed += (TypedEventHandler<AppInstallItem, object>)((AppInstallItem app, object obj) =>
+            item.Completed += (AppInstallItem app, object obj) =>
           {
 
               CompletedUpdate(this.Status, app, obj);
 
-          });
+          };
 
         }
 
