@@ -43,7 +43,6 @@ namespace onePackageLoader
         {
             if (!this.bLoading)
             {
-                var ret = await Launcher.QueryUriSupportAsync(this.uri, LaunchQuerySupportType.Uri, TargetPackageFamilyName);
                 var retWinget = await Launcher.QueryUriSupportAsync(this.uri, LaunchQuerySupportType.Uri, TargetPackageFamilyName);
                 // Any status other than Available is treated as needing an install.
                 if (retWinget != LaunchQuerySupportStatus.Available)
